@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using HarmonyLib;
 using MelonLoader;
-using Il2CppScheduleOne.Persistence;
 using Il2CppScheduleOne.Tiles;
 using UnityEngine;
 using Grid = Il2CppScheduleOne.Tiles.Grid;
@@ -135,7 +134,7 @@ namespace DocksTilePatcher
                 Tile tmpl = __instance.GetTile(new Coordinate(0, 5));
                 // Every new tile is cloned from the tile at (0,5). If that tile is missing, no
                 // tiles are added, the cache is not rebuilt and the stairs stay visible.
-                if (tmpl == null) { Log.Error("  ✖ template (0,0) not found – aborting"); return; }
+                if (tmpl == null) { Log.Error("  ✖ template (0,5) not found – aborting"); return; }
                 if (_debug) { Log.Msg("  ↳ template acquired"); }  // opt‑in
 
                 /* 2) ----- build all missing tiles -------------------------- */
