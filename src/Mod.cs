@@ -63,8 +63,12 @@ namespace DocksTilePatcher
 
         public override void OnSceneWasLoaded(int g, string scene)
         {
-
-           
+            // The docks and their grid exist in "Main" only.
+            if (scene == "Main")
+            {
+                MelonCoroutines.Start(RotateFence());
+                MelonCoroutines.Start(get_grid());
+            }
         }
         private const string SourcePath = "@Properties/DocksWarehouse/IndustrialShed/Catwalk fence/Fence (8)";
         private System.Collections.IEnumerator RotateFence()

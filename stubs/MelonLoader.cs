@@ -1,6 +1,7 @@
 // Stand-in for MelonLoader, the mod loader, which does not run here. Each mod gets its own
 // logger, writing to standard output with the mod's name in front, and its own Harmony instance.
 using System;
+using System.Collections;
 
 namespace MelonLoader
 {
@@ -19,6 +20,15 @@ namespace MelonLoader
         public virtual void OnInitializeMelon() { }
 
         public virtual void OnSceneWasLoaded(int buildIndex, string sceneName) { }
+    }
+
+    public static class MelonCoroutines
+    {
+        // There are no frames here: the coroutine runs through to its end at once.
+        public static void Start(IEnumerator routine)
+        {
+            while (routine.MoveNext()) { }
+        }
     }
 
     public static class MelonLogger

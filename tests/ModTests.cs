@@ -17,7 +17,8 @@ public class ModTests : IDisposable
     private readonly StringWriter _log = new();
 
     // As MelonLoader does: one Mod, initialized once for the whole run.
-    static ModTests() => new Mod().OnInitializeMelon();
+    private static readonly Mod Loaded = new();
+    static ModTests() => Loaded.OnInitializeMelon();
 
     public ModTests() => Console.SetOut(_log);
 
@@ -103,5 +104,35 @@ public class ModTests : IDisposable
         Assert.Equal(1, grid.transform.childCount);
         Assert.NotNull(GameObject.Find(StairsPath));
         Assert.Contains("template (0,5) not found", _log.ToString());
+    }
+
+    [Fact]
+    public void LoadingMainCopiesTheFenceUnderTheDocksContainerAndListsTheGridChildren()
+    {
+        var grid = Build("DocksWarehouse", "MainGrid", true, (0, 5));
+        grid.Awake();
+
+        Loaded.OnSceneWasLoaded(1, "Menu");
+        Assert.Equal(0, grid.Container.childCount);
+        Assert.DoesNotContain("Child: ", _log.ToString());
+
+        Loaded.OnSceneWasLoaded(2, "Main");
+        Assert.Equal(1, grid.Container.childCount);
+        Assert.Equal("Fence (8)(Clone)", grid.Container.GetChild(0).name);
+        Assert.Equal(270f, grid.Container.GetChild(0).localRotation.eulerAngles.y);
+        for (var i = 0; i < grid.transform.childCount; i++)
+            Assert.Contains($"Child: {grid.transform.GetChild(i).name}", _log.ToString());
+    }
+
+    [Fact]
+    public void LoadingMainWithoutTheFenceCopiesNothingAndLogsIt()
+    {
+        var grid = Build("DocksWarehouse", "MainGrid", false, (0, 5));
+        grid.Awake();
+
+        Loaded.OnSceneWasLoaded(2, "Main");
+
+        Assert.Equal(0, grid.Container.childCount);
+        Assert.Contains("[FenceDuplicator] NOT FOUND", _log.ToString());
     }
 }
