@@ -6,6 +6,8 @@ using Il2CppScheduleOne.Tiles;
 using UnityEngine;
 using Grid = Il2CppScheduleOne.Tiles.Grid;
 
+[assembly: MelonInfo(typeof(DocksTilePatcher.Mod), "DocksTilePatcher", "1.0.0", "")]
+
 namespace DocksTilePatcher
 {
     public class Mod : MelonMod

@@ -22,6 +22,15 @@ namespace MelonLoader
         public virtual void OnSceneWasLoaded(int buildIndex, string sceneName) { }
     }
 
+    // Names the mod class of an assembly; the loader creates only the class named here.
+    [AttributeUsage(AttributeTargets.Assembly)]
+    public class MelonInfoAttribute : Attribute
+    {
+        public MelonInfoAttribute(Type type, string name, string version, string author) => SystemType = type;
+
+        public Type SystemType { get; }
+    }
+
     public static class MelonCoroutines
     {
         // There are no frames here: the coroutine runs through to its end at once.

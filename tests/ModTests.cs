@@ -2,8 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using DocksTilePatcher;
 using Il2CppScheduleOne.Tiles;
+using MelonLoader;
 using UnityEngine;
 using Xunit;
 using Grid = Il2CppScheduleOne.Tiles.Grid;
@@ -16,8 +18,10 @@ public class ModTests : IDisposable
     private readonly TextWriter _stdout = Console.Out;
     private readonly StringWriter _log = new();
 
-    // As MelonLoader does: one Mod, initialized once for the whole run.
-    private static readonly Mod Loaded = new();
+    // As MelonLoader does: one Mod, the class the assembly's MelonInfo names, initialized once for
+    // the whole run.
+    private static readonly MelonMod Loaded = (MelonMod)Activator.CreateInstance(
+        typeof(Mod).Assembly.GetCustomAttribute<MelonInfoAttribute>().SystemType);
     static ModTests() => Loaded.OnInitializeMelon();
 
     public ModTests() => Console.SetOut(_log);
