@@ -77,7 +77,7 @@ namespace DocksTilePatcher
         {
 
             // Load the original fence
-            var original = Resources.Load<GameObject>(SourcePath);
+            var original = GameObject.Find(SourcePath);
             if (original == null)
             {
                 Log.Error("[FenceDuplicator] NOT FOUND: '" + SourcePath + "'");

@@ -1,7 +1,5 @@
 // Stand-in for the Unity engine, which does not run here: a scene of named objects in a
-// hierarchy that renders nothing. Only the members the mod, its tests and example use. There is
-// no asset store either: Resources.Load finds the object at that path in the scene, as
-// GameObject.Find does.
+// hierarchy that renders nothing. Only the members the mod, its tests and example use.
 using System.Collections.Generic;
 using System.Linq;
 
@@ -14,11 +12,6 @@ namespace UnityEngine
     public record struct Quaternion(Vector3 eulerAngles)
     {
         public static Quaternion Euler(float x, float y, float z) => new(new Vector3(x, y, z));
-    }
-
-    public static class Resources
-    {
-        public static T Load<T>(string path) where T : Object => GameObject.Find(path) as T;
     }
 
     public class Object
