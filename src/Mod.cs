@@ -69,7 +69,7 @@ namespace DocksTilePatcher
             if (scene == "Main")
             {
                 MelonCoroutines.Start(RotateFence());
-                MelonCoroutines.Start(get_grid());
+                MelonCoroutines.Start(LogGridChildren());
             }
         }
         private const string SourcePath = "@Properties/DocksWarehouse/IndustrialShed/Catwalk fence/Fence (8)";
@@ -92,7 +92,7 @@ namespace DocksTilePatcher
             clone.transform.localRotation = Quaternion.Euler(0f, 270f, 0f);
             yield break;
         }
-        private System.Collections.IEnumerator get_grid()
+        private System.Collections.IEnumerator LogGridChildren()
         {
             var gridContainer = GameObject.Find(
                "@Properties/DocksWarehouse/IndustrialShed/MainGrid");
