@@ -63,7 +63,7 @@ namespace DocksTilePatcher
             
         }
 
-        public override void OnSceneWasLoaded(int g, string scene)
+        public override void OnSceneWasLoaded(int buildIndex, string scene)
         {
             // The docks and their grid exist in "Main" only.
             if (scene == "Main")
