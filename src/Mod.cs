@@ -190,14 +190,14 @@ namespace DocksTilePatcher
 
                 /* 3) ----- clear the coordinate cache and reprocess -------------------- */
                 
-                var f = typeof(Grid).GetProperty("_coordinateToTile",
+                var cacheProperty = typeof(Grid).GetProperty("_coordinateToTile",
                                                System.Reflection.BindingFlags.Instance |
                                                System.Reflection.BindingFlags.Public |
                                                System.Reflection.BindingFlags.NonPublic);
                 // Empties the coordinate-to-tile cache found by reflection before it is rebuilt.
                 // If the property is not found, the Clear call is skipped and the rebuild still
                 // runs.
-                object cache = f?.GetValue(__instance);
+                object cache = cacheProperty?.GetValue(__instance);
                 cache?.GetType().GetMethod("Clear")?.Invoke(cache, null);
                 // Rebuilds the coordinate lookup from the tiles now registered, including the ones
                 // added above.
